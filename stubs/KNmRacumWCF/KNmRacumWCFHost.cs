@@ -114,15 +114,16 @@ namespace KNmRacumWCF
                 }
                 s.WriteByte(0x07);
             }
-            catch (IOException)
-            {
-            }
-            catch (ObjectDisposedException)
+            catch (Exception)
             {
             }
             finally
             {
                 conexion.Close();
+                lock (conexiones)
+                {
+                    conexiones.Remove(conexion);
+                }
             }
         }
 
