@@ -48,9 +48,15 @@ namespace KNmRacumWCF
             return Ejecutar(db, sql, parametros, out _);
         }
 
+        // La primera columna de cada fila.
+        private object[] Valores(string sql, object parametros)
+        {
+            return Ejecutar(sql, parametros).Select(f => ((object[])f)[0]).ToArray();
+        }
+
         private object[] Columnas(string proveedor)
         {
-            return Ejecutar("select name from pragma_table_info(@p1)", proveedor).Select(f => ((object[])f)[0]).ToArray();
+            return Valores("select name from pragma_table_info(@p1)", proveedor);
         }
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
@@ -90,12 +96,12 @@ namespace KNmRacumWCF
 
         public void BuscarPathProgramaArreglo(object[] pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object[] pDataOUT)
         {
-            pDataOUT = Array.ConvertAll(pArrPrograma, p => Ejecutar("select ruta from programas where codigo = @p1", p).Select(f => ((object[])f)[0]).FirstOrDefault() ?? "");
+            pDataOUT = Array.ConvertAll(pArrPrograma, p => Valores("select ruta from programas where codigo = @p1", p).FirstOrDefault() ?? "");
         }
 
         public int GenerarRMT(object[] pDataIN)
         {
-            return Convert.ToInt32(((object[])Ejecutar("insert into rmt values (@p1, @p2, @p3); select last_insert_rowid()", new object[] { Usuario, empresa, string.Join(";", pDataIN) })[0])[0]);
+            return Convert.ToInt32(Valores("insert into rmt values (@p1, @p2, @p3); select last_insert_rowid()", new object[] { Usuario, empresa, string.Join(";", pDataIN) })[0]);
         }
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
@@ -150,7 +156,7 @@ namespace KNmRacumWCF
 
         public object AS_GetProviderNames()
         {
-            return string.Join(",", Ejecutar("select name from sqlite_master where type = 'table'", null).Select(f => ((object[])f)[0]));
+            return string.Join(",", Valores("select name from sqlite_master where type = 'table'", null));
         }
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
