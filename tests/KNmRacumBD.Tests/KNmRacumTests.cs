@@ -164,7 +164,12 @@ namespace KNmRacumBD.Tests
             racum.Dispose();
             e = Assert.Throws<COMException>(() => racum.Generic(new object[] { "x" }, out object _));
             Assert.StartsWith("System.ObjectDisposedException", e.Message);
+
+            racum.Set_Appserver("localhost", puerto);
+            Login();
             inactivo.Stop();
+            e = Assert.Throws<COMException>(() => racum.AS_GetRecords("t", -1, out int _, 0, null, ref parametros, ref owner));
+            Assert.Contains("net.tcp://localhost:" + puerto, e.Message);
         }
     }
 }

@@ -25,7 +25,7 @@ namespace KNmRacumBD.Tests
 
             int ret = racum.ProgramLogin(new object[] { "USUARIO", "CLAVE" }, out object dataOut, out string error);
 
-            Assert.Equal(0, ret);
+            Assert.Equal(1, ret);
             Assert.Equal(0, dataOut);
             Assert.False(string.IsNullOrEmpty(error));
 
