@@ -9,7 +9,7 @@ namespace KNmRacumBD
     [ComVisible(true), Guid("75C45899-3C63-4C67-BE39-31F7F7845C50")]
     public interface IKNmRacum
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -271,12 +271,12 @@ namespace KNmRacumBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
         private void InicializaServer()
         {
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_servidor, g_puerto);
 
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -285,12 +285,12 @@ namespace KNmRacumBD
         }
 
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
 
-            com = new ServiceWrapper<IKNmRacumWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmRacumWCF>(pStServidor, pStPuerto).Channel;
         }
 
         
