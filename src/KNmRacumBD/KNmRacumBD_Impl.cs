@@ -454,10 +454,7 @@ namespace KNmRacumBD
             try
             {
                 object[] p_dataIN = (object[])pDataIN;
-                int p_intRet;
-                p_intRet = com.GenerarRMT(p_dataIN);
-                
-                return p_intRet;
+                return com.GenerarRMT(p_dataIN);
             }
             catch (FaultException fault)
             {
