@@ -87,7 +87,7 @@ namespace KNmRacumBD
 
             if (Params is DBNull) Params = "";
             object[] p_arrParams;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 p_arrParams = (object[])Params;
             else
             {
